@@ -16,6 +16,6 @@ public static class KeyInfoExtensions
     public static ReadOnlyMemory<Byte>? GetSubjectKeyIdentifierBytes(this KeyInfo keyInfo)
     {
         Byte[]? ski = (Byte[]?)keyInfo.OfType<KeyInfoX509Data>().FirstOrDefault()?.SubjectKeyIds?[0];
-        return ski != null ? new ReadOnlyMemory<Byte>(ski) : null;
+        return ski != null ? new ReadOnlyMemory<Byte>(ski) : (ReadOnlyMemory<Byte>?)null;
     }
 }

@@ -98,8 +98,8 @@ public class LicenseManager
             // The refresh task is already updating the licenses: wait for it to finish
             await m_updateTask;
 
-            // The message is never cleared, so an error from any earlier refresh run is rethrown
-            // here even after later runs have succeeded.
+            // The message is cleared when each refresh run starts, so only that run's error is
+            // rethrown here.
             if (m_refreshTaskErrorMessage != null)
             {
                 throw new RuntimeException(m_refreshTaskErrorMessage);
@@ -159,6 +159,7 @@ public class LicenseManager
                 {
                     try
                     {
+                        m_refreshTaskErrorMessage = null;
                         await RefreshToken();
                         await DoUpdateLicenses();
                     }
@@ -236,7 +237,7 @@ public class LicenseManager
     {
         // Send the authentication token to the server in order to keep it alive
         var response = await new ClmsClient(UserConfig.ServerUrl, m_authToken.Value).RefreshToken();
-        if (response.ResponseType == EBasicResponseType.Failed)
+        if (response.ResponseType == EBasicResponseType.Failure)
         {
             throw new RuntimeException("Cannot connect to the license server: " + response.ErrorMessage + ".");
         }
@@ -262,7 +263,7 @@ public class LicenseManager
             NodeId            = LicenseStore.ComputerInfo.NodeId.EncodedValue
         });
 
-        if (response.ResponseType == ECheckLicensesResponseType.Failed)
+        if (response.ResponseType == ECheckLicensesResponseType.ServerError)
         {
             throw new RuntimeException("Cannot connect to the license server: " + response.ErrorMessage + ".");
         }
@@ -302,7 +303,7 @@ public class LicenseManager
             ComputerId        = computerInfo.NodeId.EncodedValue
         });
 
-        if (response.ResponseType == EBasicResponseType.Failed)
+        if (response.ResponseType == EBasicResponseType.Failure)
         {
             throw new RuntimeException("Cannot connect to the license server: " + response.ErrorMessage + ".");
         }

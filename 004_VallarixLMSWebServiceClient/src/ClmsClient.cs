@@ -136,13 +136,19 @@ namespace Vallarix.LMS.WebService.Client
         /// <returns></returns>
         public async Task<bool> IsServiceOnline()
         {
-            // This check sends no token, and network errors are not caught here. Unreachable hosts
-            // raise HttpRequestException instead of returning false.
+            // This check sends no token. An unreachable host counts as offline.
             using var httpClient = new HttpClient();
-            var response = await httpClient.GetAsync(m_apiUrlConfig.RootUrl);
+            try
+            {
+                var response = await httpClient.GetAsync(m_apiUrlConfig.RootUrl);
 
-            // Any non-2xx status from the root URL, such as 404, counts as offline.
-            return response.IsSuccessStatusCode;
+                // Any non-2xx status from the root URL, such as 404, counts as offline.
+                return response.IsSuccessStatusCode;
+            }
+            catch (HttpRequestException)
+            {
+                return false;
+            }
         }
     }
 }

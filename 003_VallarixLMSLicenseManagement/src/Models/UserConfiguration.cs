@@ -85,8 +85,9 @@ namespace Vallarix.LMS.LicenseManagement.Models
         /// </summary>
         private sealed class UserConfigFile
         {
-            public string Username { get; set; } = string.Empty;
-            public string ServerUrl { get; set; } = string.Empty;
+            // No initialisers: a value missing from the file reads as null and takes its default.
+            public string? Username { get; set; }
+            public string? ServerUrl { get; set; }
         }
     }
 }

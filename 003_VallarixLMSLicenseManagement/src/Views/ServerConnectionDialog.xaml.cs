@@ -31,4 +31,12 @@ internal partial class ServerConnectionDialog
             e.Handled = true;
         }
     }
+
+    /// <summary>
+    /// A PasswordBox cannot be bound, so each change hands the view model a new SecureString.
+    /// </summary>
+    private void OnPasswordChanged(object sender, RoutedEventArgs e)
+    {
+        ViewModel.Password = ((PasswordBox)sender).SecurePassword;
+    }
 }
