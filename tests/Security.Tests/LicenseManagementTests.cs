@@ -1,12 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
 using Vallarix.LMS.LicenseManagement.Models;
 using Xunit;
 
 namespace Security.Tests;
 
 /// <summary>
-/// The stored settings and sign-in token; each test has its own data folder and removes it.
+/// The trusted certificates, the stored settings and sign-in token; each test has its own data folder and removes it.
 /// </summary>
 public sealed class LicenseManagementTests : IDisposable
 {
@@ -19,6 +23,17 @@ public sealed class LicenseManagementTests : IDisposable
         {
             Directory.Delete(vendorFolder, true);
         }
+    }
+
+    [Fact]
+    public void LicenseStore_LoadsAllFourCertificatesFromTheBuiltAssembly()
+    {
+        // The store's own loader, as its constructor calls it; the constructor itself needs WMI.
+        var loadCertificates = typeof(LicenseStore).GetMethod("LoadCertificates", BindingFlags.NonPublic | BindingFlags.Static)!;
+
+        var certificates = ((IEnumerable<X509Certificate2>)loadCertificates.Invoke(null, null)!).ToList();
+
+        Assert.Equal(4, certificates.Select(c => c.Thumbprint).Distinct().Count());
     }
 
     [Fact]
