@@ -8,14 +8,13 @@ public static class KeyInfoExtensions
 {
     public static String? GetSubjectKeyIdentifier(this KeyInfo keyInfo)
     {
-        // Only the first X509Data clause and its first subject key identifier are read; a clause
-        // present with an empty identifier list makes the index throw instead of returning null.
-        Byte[]? ski = (Byte[]?)keyInfo.OfType<KeyInfoX509Data>().FirstOrDefault()?.SubjectKeyIds?[0];
+        // Only the first X509Data clause and its first subject key identifier are read.
+        Byte[]? ski = keyInfo.OfType<KeyInfoX509Data>().FirstOrDefault()?.SubjectKeyIds?.Cast<Byte[]>().FirstOrDefault();
         return ski?.ToHexString();
     }
     public static ReadOnlyMemory<Byte>? GetSubjectKeyIdentifierBytes(this KeyInfo keyInfo)
     {
-        Byte[]? ski = (Byte[]?)keyInfo.OfType<KeyInfoX509Data>().FirstOrDefault()?.SubjectKeyIds?[0];
+        Byte[]? ski = keyInfo.OfType<KeyInfoX509Data>().FirstOrDefault()?.SubjectKeyIds?.Cast<Byte[]>().FirstOrDefault();
         return ski != null ? new ReadOnlyMemory<Byte>(ski) : (ReadOnlyMemory<Byte>?)null;
     }
 }

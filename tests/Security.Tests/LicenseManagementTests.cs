@@ -5,6 +5,8 @@ using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using Vallarix.LMS.LicenseManagement.Models;
+using Vallarix.LMS.LicenseManagement.ViewModels;
+using Vallarix.LMS.WebService.Client;
 using Xunit;
 
 namespace Security.Tests;
@@ -34,6 +36,17 @@ public sealed class LicenseManagementTests : IDisposable
         var certificates = ((IEnumerable<X509Certificate2>)loadCertificates.Invoke(null, null)!).ToList();
 
         Assert.Equal(4, certificates.Select(c => c.Thumbprint).Distinct().Count());
+    }
+
+    [Fact]
+    public void ServerConnection_AcceptsOnlyAServerThatTheClientTakes()
+    {
+        // The sign-in dialog's own rule, as its Connect command and server field read it.
+        var validateServer = typeof(ServerConnectionVM).GetMethod("ValidateServer", BindingFlags.NonPublic | BindingFlags.Static)!;
+
+        Assert.Null(validateServer.Invoke(null, ["licensing.example:7072"]));
+        Assert.Throws<ArgumentException>(() => new ClmsClient("licensing.example:8443"));
+        Assert.Equal("Invalid server port", validateServer.Invoke(null, ["licensing.example:8443"]));
     }
 
     [Fact]

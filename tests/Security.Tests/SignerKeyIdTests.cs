@@ -19,10 +19,18 @@ public class SignerKeyIdTests
     }
 
     [Fact]
-    public void GetSubjectKeyIdentifier_WithoutX509Data_IsNull()
+    public void GetSubjectKeyIdentifier_WithoutX509DataOrIdentifiers_IsNull()
     {
         var signedXml = new SignedXml();
         signedXml.KeyInfo.AddClause(new KeyInfoName("signer"));
+
+        Assert.Null(signedXml.GetSubjectKeyIdentifier());
+        Assert.Null(signedXml.GetSubjectKeyIdentifierBytes());
+
+        var x509Data = new KeyInfoX509Data();
+        x509Data.AddSubjectKeyId(new byte[] { 0x0A });
+        x509Data.SubjectKeyIds!.Clear();
+        signedXml.KeyInfo.AddClause(x509Data);
 
         Assert.Null(signedXml.GetSubjectKeyIdentifier());
         Assert.Null(signedXml.GetSubjectKeyIdentifierBytes());

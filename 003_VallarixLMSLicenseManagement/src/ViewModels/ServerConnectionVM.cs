@@ -146,6 +146,9 @@ namespace Vallarix.LMS.LicenseManagement.ViewModels
             // An address that parses but uses http is still rejected. Only https is accepted.
             if (uri.Scheme != Uri.UriSchemeHttps)
                 return "Invalid server URL scheme";
+            // The client takes no port but 7072, which a missing port becomes.
+            if (!uri.IsDefaultPort && uri.Port != 7072)
+                return "Invalid server port";
             return null;
         }
 
