@@ -61,13 +61,13 @@ public class LicenseManager
 
     public void ShowLicenseManagement()
     {
-        var vm = new LicenseManagementDialog(this);
+        var dialog = new LicenseManagementDialog(this);
 
         // Cancellation is only requested here; the dialog opens without waiting for an update in
         // progress to end.
         StopRefreshTask();
 
-        vm.ShowDialog();
+        dialog.ShowDialog();
 
         // Delayed, because the dialog has just been used to update licenses, so an immediate check
         // would repeat that work.
@@ -129,7 +129,6 @@ public class LicenseManager
             _ = Task.Run(async () =>
             {
                 await DoStartRefreshTask(startDelayed);
-                return;
             }
             );
         }
@@ -173,7 +172,6 @@ public class LicenseManager
                     {
                         m_updateTask = null;
                     }
-                    return;
                 }
                 );
                 await m_updateTask;
@@ -189,11 +187,7 @@ public class LicenseManager
         // The continuation swallows the TaskCanceledException raised on cancellation, so the wait
         // simply returns early.
         await Task.Delay(TimeSpan.FromMinutes(m_refreshInterval), cancelToken)
-            .ContinueWith(_ => {
-                return;
-            },
-                CancellationToken.None
-            );
+            .ContinueWith(_ => { }, CancellationToken.None);
     }
 
     private void StopRefreshTask()
@@ -217,7 +211,6 @@ public class LicenseManager
                 m_refreshTaskCancelTokenSource = null;
                 m_refreshTask = null;
                 m_waitRefreshTaskStopTask = null;
-                return;
             }
             );
         }
@@ -248,7 +241,6 @@ public class LicenseManager
         // The server returns a new token value, which replaces the current one. Failures leave the
         // old token unchanged.
         m_authToken.Value = response.Token;
-        return;
     }
 
     private async Task DoUpdateLicenses()
@@ -286,8 +278,6 @@ public class LicenseManager
 
             ProcessLicenses(response.FeaturesStatus);
         }
-
-        return;
     }
 
     private async Task RegisterComputer(ClmsClient clmsClient)
@@ -345,8 +335,6 @@ public class LicenseManager
                 }
             }
         }
-
-        return;
     }
 
     private static string GetComputerName()
