@@ -82,7 +82,7 @@ namespace Vallarix.LMS.LicenseManagement.Models
             // The data folder may not exist yet on first run, so the path is prepared before
             // writing.
             FileUtilities.EnsureFilePathIsAvailable(m_filename);
-            File.WriteAllText(m_filename, Value);
+            File.WriteAllText(m_filename, value);
         }
 
         /// <summary>

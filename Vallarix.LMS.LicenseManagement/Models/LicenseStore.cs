@@ -257,7 +257,7 @@ namespace Vallarix.LMS.LicenseManagement.Models
                 // later existing expiry is kept.
                 if (existingFeature.ExpirationDate > featureLicense.LockEnd)
                 {
-                    // Keep exisitng license
+                    // Keep existing license
                     return false;
                 }
 
